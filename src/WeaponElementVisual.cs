@@ -1,8 +1,6 @@
 using HarmonyLib;
-using System;
 using System.Reflection;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace Sydabex.Valheim.OdinRedPowerMod
 {
