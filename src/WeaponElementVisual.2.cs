@@ -383,10 +383,8 @@ namespace Sydabex.Valheim.OdinRedPowerMod {
             ParticleSystem.ColorOverLifetimeModule colorOverLifetime = _particles.colorOverLifetime;
             colorOverLifetime.enabled = true;
             Gradient gradient = new Gradient();
-            Color hot = color;
-            Color bright = Color.white;
             float brightness = element == 0 || element == 2 ? 0.76f : 0.4f;
-            Color mid = Color.Lerp(hot, bright, brightness);
+            Color mid = Color.Lerp(color, Color.white, brightness);
             Color cool = Color.Lerp(color, Color.black, element == 5 || element == 6 ? 0.22f : 0.08f);
             // Alpha fades in over the first 16% of a particle's life and reaches zero at its end.
             gradient.SetKeys(
@@ -588,7 +586,7 @@ namespace Sydabex.Valheim.OdinRedPowerMod {
                 return false;
             }
 
-            ItemDrop.ItemData weapon = ((Humanoid)player).GetCurrentWeapon();
+            ItemDrop.ItemData weapon = player.GetCurrentWeapon();
             return weapon != null && weapon.m_shared != null && weapon.m_shared.m_skillType == Skills.SkillType.Swords;
         }
 
