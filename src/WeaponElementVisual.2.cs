@@ -156,14 +156,14 @@ namespace Sydabex.Valheim.OdinRedPowerMod {
                 _bladeSize[axis] = minimumLength;
             }
 
-            float backAxis = bounds.min[axis];
-            float tipAxis = bounds.max[axis];
+            float axisMinimum = bounds.min[axis];
+            float axisMaximum = bounds.max[axis];
             // The end whose coordinate is farther from the local origin is taken as the tip.
             // Example: min -0.2 and max 1.0 give start -0.2 + 0.18 * 1.2 = 0.016 and end -0.2 +
             // 0.96 * 1.2 = 0.952. The line covers 18% to 96% of the span.
-            bool tipPositive = Mathf.Abs(backAxis) <= Mathf.Abs(tipAxis);
-            float start = tipPositive ? Mathf.Lerp(backAxis, tipAxis, 0.18f) : Mathf.Lerp(tipAxis, backAxis, 0.18f);
-            float end = tipPositive ? Mathf.Lerp(backAxis, tipAxis, 0.96f) : Mathf.Lerp(tipAxis, backAxis, 0.96f);
+            bool tipPositive = Mathf.Abs(axisMinimum) <= Mathf.Abs(axisMaximum);
+            float start = tipPositive ? Mathf.Lerp(axisMinimum, axisMaximum, 0.18f) : Mathf.Lerp(axisMaximum, axisMinimum, 0.18f);
+            float end = tipPositive ? Mathf.Lerp(axisMinimum, axisMaximum, 0.96f) : Mathf.Lerp(axisMaximum, axisMinimum, 0.96f);
             _bladeStart = SetAxis(bounds.center, axis, start);
             _bladeEnd = SetAxis(bounds.center, axis, end);
             _bladeCenter = (_bladeStart + _bladeEnd) * 0.5f;
@@ -623,7 +623,7 @@ namespace Sydabex.Valheim.OdinRedPowerMod {
                 sideways = Vector3.Cross(axis, Vector3.forward);
             }
             sideways.Normalize();
-            Vector3 sideways2 = Vector3.Cross(axis, sideways).normalized;
+            Vector3 depth = Vector3.Cross(axis, sideways).normalized;
             // Arc jitter is 35% of the thinnest bounds side, clamped to 0.015..0.08. A side of
             // 0.08 gives 0.028.
             float offset = Mathf.Clamp(Mathf.Min(_bladeSize.x, Mathf.Min(_bladeSize.y, _bladeSize.z)) * 0.35f, 0.015f, 0.08f);
@@ -634,7 +634,7 @@ namespace Sydabex.Valheim.OdinRedPowerMod {
                 // blade at both ends.
                 if (i > 0 && i < LightningPointCount - 1) {
                     point += sideways * UnityEngine.Random.Range(-offset, offset);
-                    point += sideways2 * UnityEngine.Random.Range(-offset, offset);
+                    point += depth * UnityEngine.Random.Range(-offset, offset);
                 }
                 _lightningLine.SetPosition(i, point);
             }

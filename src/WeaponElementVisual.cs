@@ -19,8 +19,8 @@ namespace Sydabex.Valheim.OdinRedPowerMod
         [HarmonyPostfix]
         private static void Postfix(VisEquipment __instance, GameObject __result, object[] __args)
         {
-            // Arguments are read by position: the item hash at 0, the target transform at 2, and a
-            // bool at 4.
+            // Arguments are read by position: the item hash at 0, the target transform at 2, and the
+            // back-attach flag at 4.
             if (__instance == null || __args == null || __args.Length < 5 ||
                 !(__args[0] is int) || !(__args[2] is Transform))
             {
@@ -29,9 +29,9 @@ namespace Sydabex.Valheim.OdinRedPowerMod
 
             Transform rightHand = RightHandField == null ? null : RightHandField.GetValue(__instance) as Transform;
             Transform target = (Transform)__args[2];
-            bool optional = __args[4] is bool && (bool)__args[4];
-            // Only right-hand attachments whose index 4 flag is false are handled.
-            if (rightHand == null || target != rightHand || optional)
+            bool backAttach = __args[4] is bool && (bool)__args[4];
+            // Only right-hand attachments that are not back attachments are handled.
+            if (rightHand == null || target != rightHand || backAttach)
             {
                 return;
             }
